@@ -88,7 +88,7 @@ namespace ChartGacUtil
         }
     }
 
-    public class DownloadClass
+    public class LegacyDownloadClass
     {
         private ChartGacUtil pParent;
         private System.IO.FileStream gFS;
@@ -104,7 +104,7 @@ namespace ChartGacUtil
         private System.Collections.Specialized.StringCollection updateList = new System.Collections.Specialized.StringCollection();
         bool bFirst = true;
 
-        public DownloadClass(ChartGacUtil parent)
+        public LegacyDownloadClass(ChartGacUtil parent)
         {
             pParent = parent;
         }

@@ -1,22 +1,19 @@
 using System;
 using System.Windows.Forms;
-using System.EnterpriseServices.Internal;
-using Microsoft.Win32;
-using ICSharpCode.SharpZipLib.Zip;
 
-namespace ChartGacUtil
+namespace RemoveWebClient
 {
-    static class ChartGACProgram
+    static class RemoveWebClientProgram
     {
         /// <summary>
-        /// 해당 응용 프로그램의 주 진입점입니다.
+        /// The main entry point of the program.
         /// </summary>
         [STAThread]
         static void Main()
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new ChartGacUtil());
+            Application.Run(new frmMain());
         }
     }
 }
