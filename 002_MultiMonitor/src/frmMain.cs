@@ -986,6 +986,7 @@ namespace MultiMonitor
                 btn.Bounds = new Rectangle(rectX, rectY, rectW, rectH);
                 btn.Font = new Font("Arial", 9.0F, FontStyle.Bold);
                 btn.Text = (i > 0) ? i.ToString() : Program.resourceManager.GetString("LABEL_PRIMARY");
+                btn.Click += new EventHandler(btnMonitor_Click);
                 pnPreview.Controls.Add(btn);
 
                 if (rbSingleOrExpanded.Checked)
