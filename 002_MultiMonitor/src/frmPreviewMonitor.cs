@@ -14,7 +14,7 @@ namespace MultiMonitor
             Label lbl = new Label();
             lbl.Dock = DockStyle.Fill;
             lbl.TextAlign = ContentAlignment.MiddleCenter;
-            lbl.Font = new Font("Arial", 48.0F, FontStyle.Bold);
+            lbl.Font = new Font("Arial", 36.0F, FontStyle.Bold);
             lbl.Text = text;
             Controls.Add(lbl);
             Text = text;
