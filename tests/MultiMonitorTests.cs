@@ -39,11 +39,6 @@ namespace SuiteTests
             return form;
         }
 
-        static T Control<T>(frmMain form, string name) where T : Control
-        {
-            return Field<T>(form, name);
-        }
-
         static string[] Section(string dir, string section)
         {
             return Common.GetAllKeysInIniFileSection(section, Path.Combine(dir, "designEi.dat"));
@@ -75,17 +70,17 @@ namespace SuiteTests
             var form = Open(dir);
             try
             {
-                Assert.Equal(dir, Control<TextBox>(form, "txtPrjPath").Text);
+                Assert.Equal(dir, Field<TextBox>(form, "txtPrjPath").Text);
                 Assert.Equal(new[] { "MAIN", "SUB" }, Field<System.Collections.ArrayList>(form, "_currentPageArray").Cast<string>().OrderBy(s => s));
                 // "gone" is no page: its Bottom slot is left unwritten and the others keep theirs.
                 Assert.Equal(new[] { "Top=SUB", "Left=MAIN" }, Section(dir, "Static Page"));
-                Assert.Equal(new[] { "SUB", "MAIN" }, Rows(Control<MyListView>(form, "lstStaticPages"), 1));
-                Assert.Equal(new[] { 10m, 20m, 640m, 480m }, new[] { "nudX", "nudY", "nudWidth", "nudHeight" }.Select(n => Control<NumericUpDown>(form, n).Value));
-                Assert.True(Control<RadioButton>(form, "rbSingleOrExpanded").Checked);
-                Assert.Equal(Control<GroupBox>(form, "gbSetStartingPage").Bounds, Control<GroupBox>(form, "gbAppearance").Bounds);
+                Assert.Equal(new[] { "SUB", "MAIN" }, Rows(Field<MyListView>(form, "lstStaticPages"), 1));
+                Assert.Equal(new[] { 10m, 20m, 640m, 480m }, new[] { "nudX", "nudY", "nudWidth", "nudHeight" }.Select(n => Field<NumericUpDown>(form, n).Value));
+                Assert.True(Field<RadioButton>(form, "rbSingleOrExpanded").Checked);
+                Assert.Equal(Field<GroupBox>(form, "gbSetStartingPage").Bounds, Field<GroupBox>(form, "gbAppearance").Bounds);
                 // Single mode leaves the monitor keys in the file until a save.
                 Assert.Contains("Monitor1=MAIN", Section(dir, "Frame"));
-                Control<Button>(form, "btnCancel").PerformClick();
+                Field<Button>(form, "btnCancel").PerformClick();
                 Assert.True(form.IsDisposed);
             }
             finally { form.Dispose(); }
@@ -98,14 +93,14 @@ namespace SuiteTests
             var form = Open(dir);
             try
             {
-                Control<TabControl>(form, "tabSetting").SelectedIndex = 1;
-                Assert.True(Control<RadioButton>(form, "rbMulti").Checked);
-                Assert.True(Control<GroupBox>(form, "gbSetStartingPage").Visible);
-                Assert.False(Control<GroupBox>(form, "gbAppearance").Visible);
-                var monitors = Control<MyListView>(form, "lstMonitors");
+                Field<TabControl>(form, "tabSetting").SelectedIndex = 1;
+                Assert.True(Field<RadioButton>(form, "rbMulti").Checked);
+                Assert.True(Field<GroupBox>(form, "gbSetStartingPage").Visible);
+                Assert.False(Field<GroupBox>(form, "gbAppearance").Visible);
+                var monitors = Field<MyListView>(form, "lstMonitors");
                 Assert.Equal(new[] { "1", "3" }, Rows(monitors, 0));
                 Assert.Equal(new[] { "MAIN", "SUB" }, Rows(monitors, 1));
-                Assert.Equal(2m, Control<NumericUpDown>(form, "nudMonitor").Value);
+                Assert.Equal(2m, Field<NumericUpDown>(form, "nudMonitor").Value);
                 Assert.Equal(new[] { "MultiMon=1", "Monitor1=main.pgx", "Monitor3=SUB" }, Section(dir, "Frame"));
             }
             finally { form.Dispose(); }
@@ -117,8 +112,8 @@ namespace SuiteTests
             var form = Open(NewProject(SingleMode));
             try
             {
-                var count = Control<NumericUpDown>(form, "nudStaticPageCnt");
-                var list = Control<MyListView>(form, "lstStaticPages");
+                var count = Field<NumericUpDown>(form, "nudStaticPageCnt");
+                var list = Field<MyListView>(form, "lstStaticPages");
                 count.Value = 4;
                 Assert.Equal(new[] { "1", "2", "3", "4" }, Rows(list, 0));
                 Assert.Equal(new[] { "SUB", "MAIN", "", "" }, Rows(list, 1));
@@ -137,22 +132,22 @@ namespace SuiteTests
             var form = Open(NewProject(SingleMode));
             try
             {
-                Control<TabControl>(form, "tabSetting").SelectedIndex = 1;
-                var multi = Control<RadioButton>(form, "rbMulti");
+                Field<TabControl>(form, "tabSetting").SelectedIndex = 1;
+                var multi = Field<RadioButton>(form, "rbMulti");
                 Assert.IsAssignableFrom<Image>(multi.Tag);
-                Assert.IsAssignableFrom<Image>(Control<RadioButton>(form, "rbSingleOrExpanded").Tag);
+                Assert.IsAssignableFrom<Image>(Field<RadioButton>(form, "rbSingleOrExpanded").Tag);
                 multi.Checked = true;
-                Assert.True(Control<GroupBox>(form, "gbSetStartingPage").Visible);
-                Assert.False(Control<GroupBox>(form, "gbAppearance").Visible);
-                Control<NumericUpDown>(form, "nudMonitor").Value = 3;
-                var list = Control<MyListView>(form, "lstMonitors");
+                Assert.True(Field<GroupBox>(form, "gbSetStartingPage").Visible);
+                Assert.False(Field<GroupBox>(form, "gbAppearance").Visible);
+                Field<NumericUpDown>(form, "nudMonitor").Value = 3;
+                var list = Field<MyListView>(form, "lstMonitors");
                 Assert.Equal(3, list.Items.Count);
                 Assert.Equal(new[] { "", "1", "2", "3", "4", "5", "6", "7", "8", "9" }, Choose(list, 1, 0, "2"));
                 Assert.Equal(new[] { "", "MAIN", "SUB" }, Choose(list, 1, 1, "MAIN").OrderBy(s => s));
                 Assert.Equal(new[] { "", "2", "" }, Rows(list, 0));
                 Assert.Equal(new[] { "", "MAIN", "" }, Rows(list, 1));
-                Control<RadioButton>(form, "rbSingleOrExpanded").Checked = true;
-                Assert.True(Control<GroupBox>(form, "gbAppearance").Visible);
+                Field<RadioButton>(form, "rbSingleOrExpanded").Checked = true;
+                Assert.True(Field<GroupBox>(form, "gbAppearance").Visible);
             }
             finally { form.Dispose(); }
         }
@@ -175,14 +170,14 @@ namespace SuiteTests
             var form = Open(NewProject(SingleMode));
             try
             {
-                Control<TabControl>(form, "tabSetting").SelectedIndex = 1;
-                var buttons = Control<Panel>(form, "pnPreview").Controls.OfType<Button>().ToArray();
+                Field<TabControl>(form, "tabSetting").SelectedIndex = 1;
+                var buttons = Field<Panel>(form, "pnPreview").Controls.OfType<Button>().ToArray();
                 Assert.Equal(Screen.AllScreens.Length, buttons.Length);
                 buttons[0].PerformClick();
                 var markers = Application.OpenForms.OfType<frmPreviewMonitor>().ToArray();
                 Assert.Equal(buttons[0].Text, Assert.Single(markers).Text);
                 markers[0].Close();
-                Control<Button>(form, "btnIdentify").PerformClick();
+                Field<Button>(form, "btnIdentify").PerformClick();
                 markers = Application.OpenForms.OfType<frmPreviewMonitor>().ToArray();
                 Assert.Equal(Screen.AllScreens.Length, markers.Length);
                 Assert.Equal(new Size(300, 200), markers[0].Size);
@@ -198,11 +193,11 @@ namespace SuiteTests
             var form = Open(dir);
             try
             {
-                Control<NumericUpDown>(form, "nudStaticPageCnt").Value = 5;
-                Control<NumericUpDown>(form, "nudWidth").Value = 1024;
+                Field<NumericUpDown>(form, "nudStaticPageCnt").Value = 5;
+                Field<NumericUpDown>(form, "nudWidth").Value = 1024;
                 // On the other tab the static list is hidden, so no count message is shown.
-                Control<TabControl>(form, "tabSetting").SelectedIndex = 1;
-                Control<Button>(form, "btnSave").PerformClick();
+                Field<TabControl>(form, "tabSetting").SelectedIndex = 1;
+                Field<Button>(form, "btnSave").PerformClick();
                 Assert.Equal(new[] { "Top=SUB", "Bottom=MAIN", "Left=", "Right=", "Added1=" }, Section(dir, "Static Page"));
                 Assert.Equal(new[] { "X=10", "Y=20", "Width=1024", "Height=480", "MultiMon=0" }, Section(dir, "Frame"));
             }
@@ -216,14 +211,14 @@ namespace SuiteTests
             var form = Open(dir);
             try
             {
-                Control<NumericUpDown>(form, "nudStaticPageCnt").Value = 0;
-                Control<RadioButton>(form, "rbMulti").Checked = true;
-                Control<NumericUpDown>(form, "nudMonitor").Value = 2;
-                var list = Control<MyListView>(form, "lstMonitors");
+                Field<NumericUpDown>(form, "nudStaticPageCnt").Value = 0;
+                Field<RadioButton>(form, "rbMulti").Checked = true;
+                Field<NumericUpDown>(form, "nudMonitor").Value = 2;
+                var list = Field<MyListView>(form, "lstMonitors");
                 list.Items[0].Text = "2";
                 list.Items[0].SubItems[1].Text = "SUB";
                 list.Items[1].SubItems[1].Text = "MAIN";
-                Control<Button>(form, "btnSave").PerformClick();
+                Field<Button>(form, "btnSave").PerformClick();
                 Assert.Empty(Section(dir, "Static Page"));
                 // The row without a number is skipped, and the old Monitor1 is gone.
                 Assert.Equal(new[] { "MultiMon=1", "Monitor2=SUB" }, Section(dir, "Frame"));
@@ -238,13 +233,13 @@ namespace SuiteTests
             string other = NewProject(MultiMode);
             try
             {
-                Assert.NotEqual(other, Control<TextBox>(form, "txtPrjPath").Text);
+                Assert.NotEqual(other, Field<TextBox>(form, "txtPrjPath").Text);
                 Send(form, 13, other);
-                Assert.NotEqual(other, Control<TextBox>(form, "txtPrjPath").Text);
+                Assert.NotEqual(other, Field<TextBox>(form, "txtPrjPath").Text);
                 Send(form, 12, other.Replace(" ", "[sp]") + "\\");
-                Assert.Equal(other, Control<TextBox>(form, "txtPrjPath").Text);
-                Assert.Equal(new[] { "SUB" }, Rows(Control<MyListView>(form, "lstStaticPages"), 1));
-                Assert.Equal(new[] { "1", "3" }, Rows(Control<MyListView>(form, "lstMonitors"), 0));
+                Assert.Equal(other, Field<TextBox>(form, "txtPrjPath").Text);
+                Assert.Equal(new[] { "SUB" }, Rows(Field<MyListView>(form, "lstStaticPages"), 1));
+                Assert.Equal(new[] { "1", "3" }, Rows(Field<MyListView>(form, "lstMonitors"), 0));
             }
             finally { form.Dispose(); }
         }
