@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -89,6 +90,68 @@ namespace SuiteTests
         }
 
         [Fact]
+        public void SecondRunComparesTheLocalListWithTheServerList()
+        {
+            WithServer(address =>
+            {
+                var form = NewForm(address);
+                new ChartGacUtil.DownloadClass(form).Run();
+                string dir = form.DestDir;
+                string list = File.ReadAllText(dir + "CmnWebClient.xml")
+                    .Replace("CmnWebClient.ocx</Name><Version>1.0.0.0", "CmnWebClient.ocx</Name><Version>0.9.0.0")
+                    .Replace("Data.v7.2.dll</Name><Version>1.0.0.0", "Data.v7.2.dll</Name><Version>2.0.0.0");
+                File.WriteAllText(dir + "CmnWebClient.xml", list);
+                File.WriteAllText(dir + "CmnWebClient.ocx", "older");
+                File.WriteAllText(dir + "DevExpress.Data.v7.2.dll", "newer");
+
+                new ChartGacUtil.DownloadClass(form).Run();
+
+                Assert.NotEqual("older", File.ReadAllText(dir + "CmnWebClient.ocx"));
+                Assert.Equal("newer", File.ReadAllText(dir + "DevExpress.Data.v7.2.dll"));
+            });
+        }
+
+        [Fact]
+        public void UnreachableServerKeepsTheLocalListAndStopsTheRun()
+        {
+            string dir = null, list = null;
+            WithServer(address =>
+            {
+                var form = NewForm(address);
+                new ChartGacUtil.DownloadClass(form).Run();
+                dir = form.DestDir;
+                list = File.ReadAllText(dir + "CmnWebClient.xml");
+                File.Delete(dir + "Sys.ini");
+                SetField(form, "strUrl", "http://127.0.0.1:1/");
+
+                string message = ClosingMessageBoxes(() => new ChartGacUtil.DownloadClass(form).Run());
+
+                Assert.NotNull(message);
+            });
+            Assert.Equal(list, File.ReadAllText(dir + "CmnWebClient.xml"));
+            Assert.False(File.Exists(dir + "Sys.ini"));
+        }
+
+        // Runs body on a worker thread, as the program runs its download, closing each message
+        // box it shows; returns the text of the first one.
+        static string ClosingMessageBoxes(Action body)
+        {
+            string first = null;
+            var worker = new Thread(() => body());
+            worker.Start();
+            while (!worker.Join(100))
+            {
+                foreach (Form box in Application.OpenForms)
+                {
+                    if (box is ChartGacUtil.ChartGacUtil || !box.Visible) continue;
+                    first = first ?? box.Controls.Cast<Control>().Aggregate("", (text, c) => text + c.Text);
+                    box.BeginInvoke((MethodInvoker)box.Close);
+                }
+            }
+            return first;
+        }
+
+        [Fact]
         public void ZipEntryOutsideTheInstallFolderIsSkipped()
         {
             var form = NewForm("127.0.0.1");
@@ -103,6 +166,7 @@ namespace SuiteTests
             }
 
             Call(new ChartGacUtil.DownloadClass(form), "DeCompression", zip);
+            Call(new ChartGacUtil.LegacyDownloadClass(form), "DeCompression", zip);
 
             Assert.True(File.Exists(form.DestDir + "inside.txt"));
             Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(form.DestDir.TrimEnd('\\', '/')), "escaped.txt")));

@@ -113,16 +113,28 @@ namespace ChartGacUtil
         {
             try
             {
-                this.downloadUpdateList();
+                if (this.downloadUpdateList() == false)
+                {
+                    Application.Exit();
+                    return;
+                }
                 this.CheckTotlaSize();
                 this.totalReceivedSize = 0;
-                this.downloadStringCollection();
+                if (this.downloadStringCollection() == false)
+                {
+                    Application.Exit();
+                    return;
+                }
 
                 FileInfo file = new FileInfo("vcredist_x86.exe");
                 if(!file.Exists)
                 {
                     string update_path = pParent.STRURL + "vcredist_x86.exe";
-                    download(update_path, "vcredist_x86.exe");
+                    if (download(update_path, "vcredist_x86.exe") == false)
+                    {
+                        Application.Exit();
+                        return;
+                    }
                 }
 
                 this.DeCompression(pParent.DestDir + "Sys.zip");
@@ -203,7 +215,7 @@ namespace ChartGacUtil
             }
         }
 
-        private void downloadUpdateList()
+        private bool downloadUpdateList()
         {
             try
             {
@@ -211,10 +223,12 @@ namespace ChartGacUtil
                 string main_file_udt = "DorlafenWebClient.xml";
                 string update_path = pParent.STRURL + main_file_udt;
 
-                if (download(update_path, main_file_path) == false)
+                // Only without a local list is the server list fetched here; an existing one is
+                // read first and compared with the server list below.
+                if (!File.Exists(main_file_path) && download(update_path, main_file_path) == false)
                 {
                     Application.Exit();
-                    return;
+                    return false;
                 }
                 FileInfo file = new FileInfo(main_file_path);
                 if (file.Exists)
@@ -229,7 +243,7 @@ namespace ChartGacUtil
 
                     if (download(update_path, main_file_path) == false)
                     {
-                        return;
+                        return false;
                     }
 
                     pParent.CURFILE = "Prepare Download...";
@@ -256,7 +270,7 @@ namespace ChartGacUtil
                                 System.Version nVersion = new Version(value);
                                 System.Version lVersion = new Version(strLocalVersion);
 
-                                if (lVersion > nVersion)
+                                if (nVersion > lVersion)
                                 {
                                     update_path = pParent.STRURL + key;
                                     updateList.Add(key);
@@ -297,7 +311,9 @@ namespace ChartGacUtil
             {
                 MessageBox.Show(err.Message);
                 Application.Exit();
+                return false;
             }
+            return true;
         }
 
         private void SetupActiveX()
@@ -355,7 +371,7 @@ namespace ChartGacUtil
             bFirst = false;
         }
 
-        private void downloadStringCollection()
+        private bool downloadStringCollection()
         {
             string update_path;
 
@@ -364,10 +380,11 @@ namespace ChartGacUtil
                 update_path = pParent.STRURL + strFile;
                 if (download(update_path, strFile) == false)
                 {
-                    break;
+                    return false;
                 }
                 System.Threading.Thread.Sleep(10);
             }
+            return true;
         }
 
         //当下载文件大于等于4.17GB时，文件大小显示超出int类型的范围，所有这里采用long。
@@ -385,7 +402,7 @@ namespace ChartGacUtil
                 int readCount = 0;//接收每次递增
                 FileInfo fileInfo = new FileInfo(save_path);
 
-                Stream stream = System.IO.File.Create(save_path);
+                Stream stream = System.IO.File.Open(save_path, FileMode.OpenOrCreate);
                 stream.Close();
 
                 long startPosition = 0;
@@ -404,7 +421,7 @@ namespace ChartGacUtil
 
                     Stream responseStream = httpWebResponse2.GetResponseStream();
 
-                    gFS = new FileStream(save_path, FileMode.Open);
+                    gFS = new FileStream(save_path, FileMode.Create);
                     gFS.Seek(startPosition, SeekOrigin.Begin);
 
                     receiveSize = httpWebResponse2.ContentLength;
@@ -439,7 +456,7 @@ namespace ChartGacUtil
                                 }
                                 receivedSizePerSecond = 0;
                             }
-                            receivedSizePerSecond += 256;
+                            receivedSizePerSecond += readCount;
                         }
                         else
                         {
@@ -476,6 +493,8 @@ namespace ChartGacUtil
             }
             catch (Exception err)
             {
+                if (gFS != null)
+                    gFS.Close();
                 MessageBox.Show(err.Message);
                 return false;
             }
@@ -498,6 +517,10 @@ namespace ChartGacUtil
                 {
                     string rootDir = System.IO.Path.GetFileName(zipEntry.Name);
                     string dir = System.IO.Path.Combine(defaultDirectory, System.IO.Path.GetDirectoryName(zipEntry.Name));
+                    // An entry whose folder lies outside the install folder is skipped.
+                    if (!(System.IO.Path.GetFullPath(dir) + System.IO.Path.DirectorySeparatorChar).StartsWith(
+                            System.IO.Path.GetFullPath(defaultDirectory).TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                        continue;
                     if (!System.IO.Directory.Exists(dir))
                         System.IO.Directory.CreateDirectory(dir);
 

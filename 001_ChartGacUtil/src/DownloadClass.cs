@@ -43,17 +43,29 @@ namespace ChartGacUtil
         {
             try
             {
-                downloadUpdateList();
+                if (!downloadUpdateList())
+                {
+                    Application.Exit();
+                    return;
+                }
                 CheckTotlaSize();
 
                 totalReceivedSize = 0;
-                downloadStringCollection();
+                if (!downloadStringCollection())
+                {
+                    Application.Exit();
+                    return;
+                }
                 
                 FileInfo fi = new FileInfo("vcredist_x86.exe");
                 if (!fi.Exists)
                 {
                     string url_path = pParent.STRURL + "vcredist_x86.exe";
-                    download(url_path, "vcredist_x86.exe");
+                    if (!download(url_path, "vcredist_x86.exe"))
+                    {
+                        Application.Exit();
+                        return;
+                    }
                 }
 
                 DeCompression(pParent.DestDir + "Sys.zip");
@@ -143,7 +155,7 @@ namespace ChartGacUtil
 
         }
 
-        private void downloadUpdateList()
+        private bool downloadUpdateList()
         {
            
             try
@@ -153,10 +165,12 @@ namespace ChartGacUtil
 
                 string url_path = pParent.STRURL + Local_filePath;
 
-                if (download(url_path, Local_filePath) == false)
+                // The server list is fetched here only when there is no local list yet; an
+                // existing one is read first and compared with the server list below.
+                if (!File.Exists(Local_filePath) && download(url_path, Local_filePath) == false)
                 {
                     Application.Exit();
-                    return;
+                    return false;
                 }
 
                 FileInfo Local_File = new FileInfo(Local_filePath);
@@ -173,7 +187,7 @@ namespace ChartGacUtil
 
                     if (download(url_path, Local_filePath) == false)
                     {
-                        return;
+                        return false;
                     }
 
                     pParent.CURFILE = "Prepare Download...";
@@ -205,7 +219,7 @@ namespace ChartGacUtil
                                 Version versionServer = new Version(strVersion);
                                 Version versionLocal = new Version(localVersion);
 
-                                if (versionLocal > versionServer)
+                                if (versionServer > versionLocal)
                                 {
                                     url_path = pParent.STRURL + strFileName;
                                     updateList.Add(strFileName);
@@ -251,8 +265,9 @@ namespace ChartGacUtil
             {
                 MessageBox.Show(err.Message);
                 Application.Exit();
+                return false;
             }
-
+            return true;
         }
 
         private void SetupActiveX()
@@ -304,7 +319,7 @@ namespace ChartGacUtil
             bFirst = false;
         }
 
-        private void downloadStringCollection()
+        private bool downloadStringCollection()
         {
             string url_path;
 
@@ -313,10 +328,11 @@ namespace ChartGacUtil
                 url_path = pParent.STRURL + strSingle;
                 if (false == download(url_path, strSingle))
                 {
-                    break;
+                    return false;
                 }
                 Thread.Sleep(10);
             }
+            return true;
         }
 
         private bool download(string url_path, string save_path)
@@ -334,8 +350,8 @@ namespace ChartGacUtil
                 int i = 0;
                 FileInfo fileInfo = new FileInfo(save_path);
 
-                // create downloading file
-                Stream f = File.Create(save_path);
+                // create downloading file, keeping an existing copy until data arrives
+                Stream f = File.Open(save_path, FileMode.OpenOrCreate);
                 f.Close();
 
                 long startPoint = 0;
@@ -356,7 +372,7 @@ namespace ChartGacUtil
                     Stream ns = response.GetResponseStream();
 
                     // opening file stream
-                    gFS = new System.IO.FileStream(save_path, FileMode.Open);
+                    gFS = new System.IO.FileStream(save_path, FileMode.Create);
                     gFS.Seek(startPoint, SeekOrigin.Begin);
 
                     // intializing values
@@ -407,7 +423,7 @@ namespace ChartGacUtil
                                 this.receivedSizePerSecond = 0;
                             }
 
-                            this.receivedSizePerSecond += 256;
+                            this.receivedSizePerSecond += i;
                         }
 
                         int nPos = 0;
@@ -443,6 +459,8 @@ namespace ChartGacUtil
             }
             catch(Exception err)
             {
+               if (gFS != null)
+                   gFS.Close();
                MessageBox.Show(err.Message);
                return false;
             }
