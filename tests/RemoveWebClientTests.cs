@@ -68,7 +68,7 @@ namespace SuiteTests
         {
             string drive = NewDrive();
             Environment.SetEnvironmentVariable("SystemDrive", drive);
-            string installDir = Path.Combine(drive, "WebCtrlFile", "CmnWebClient");
+            string installDir = Path.Combine(drive, "webctrlfile", "CmnWebClient");
             string ocx = Install(installDir);
             Registry.LocalMachine.DeleteSubKeyTree(UnitPath);
             Registry.CurrentUser.DeleteSubKeyTree(ExtPath + @"Stats\" + Key);
@@ -78,6 +78,21 @@ namespace SuiteTests
             Assert.Equal(2, log.Split(new[] { "[Result] Can't find the key" }, StringSplitOptions.None).Length - 1);
             Assert.True(File.Exists(ocx));
             Assert.Equal(FileAttributes.Normal, File.GetAttributes(ocx));
+        }
+
+        [Fact]
+        public void ControlInASharedFolderIsDeletedAloneAndTheFolderKept()
+        {
+            string drive = NewDrive();
+            Environment.SetEnvironmentVariable("SystemDrive", drive);
+            string shared = Path.Combine(drive, "Downloaded Program Files");
+            string ocx = Install(shared);
+            File.WriteAllText(Path.Combine(shared, "Other.dll"), "other");
+
+            Remove(new RemoveWebClient.frmMain());
+
+            Assert.False(File.Exists(ocx));
+            Assert.True(File.Exists(Path.Combine(shared, "Other.dll")));
         }
     }
 }

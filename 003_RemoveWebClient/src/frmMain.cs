@@ -119,6 +119,7 @@ namespace RemoveWebClient
             // Registry.LocalMachine by path.
             if (regi != null)
             {
+                regi.Close();
                 // delete sub-keys and values.
                 Registry.LocalMachine.DeleteSubKeyTree(strRegiPath);
                 txtOutput.Text += "[Result] Delete.\r\n";
@@ -150,6 +151,7 @@ namespace RemoveWebClient
 
             if (regi != null)
             {
+                regi.Close();
                 // delete sub-keys and values.
                 Registry.CurrentUser.DeleteSubKeyTree(strRegiPath);
                 txtOutput.Text += "[Result] Delete.\r\n";
@@ -175,6 +177,7 @@ namespace RemoveWebClient
 
             if (regi != null)
             {
+                regi.Close();
                 // delete sub-keys and values.
                 Registry.CurrentUser.DeleteSubKeyTree(strRegiPath);
                 txtOutput.Text += "[Result] Delete.\r\n";
@@ -213,6 +216,7 @@ namespace RemoveWebClient
                 // The default value of InprocServer32 holds the full path of the registered ocx
                 // file. It has to be read before the CLSID tree is deleted below.
                 strDispName = Convert.ToString(regiOCX.GetValue(""));
+                regiOCX.Close();
 
                 // Convert.ToString turns a missing value into an empty string, and an empty value
                 // leaves _strInstalledDir as it was. Because the field lives on the form, a later
@@ -245,9 +249,9 @@ namespace RemoveWebClient
 
             if (_strInstalledDir != null && _strInstalledDir.Length > 0)
             {
-                // Only the folder holding the ocx is taken, and that whole folder is deleted
-                // recursively. For example, C:\X\CmnWebClient\CmnWebClient.ocx gives
-                // C:\X\CmnWebClient.
+                // Only the folder holding the ocx is taken, and when it is the control's own
+                // that whole folder is deleted recursively. For example,
+                // C:\X\CmnWebClient\CmnWebClient.ocx gives C:\X\CmnWebClient.
                 strDirPath = Path.GetDirectoryName(_strInstalledDir);
 
                 if (strDirPath != null && Directory.Exists(strDirPath))
@@ -262,25 +266,36 @@ namespace RemoveWebClient
                         foreach (FileInfo subFile in subFiles)
                         {
                             // A recursive Directory.Delete fails on read-only files, so every
-                            // attribute is reset first. Only UnauthorizedAccessException is
-                            // swallowed; an IOException, such as a file still in use, reaches the
-                            // click handler.
+                            // attribute is reset first. An UnauthorizedAccessException or an
+                            // IOException, such as a file still in use, is written to the log.
                             subFile.Attributes = FileAttributes.Normal;
                         }
 
                         // Prevent from WebCtrlFile Driver Delete
 
-                        int nIndex = strDirPath.IndexOf("WebCtrlFile");
+                        int nIndex = strDirPath.IndexOf("WebCtrlFile", StringComparison.OrdinalIgnoreCase);
 
-                        // The IndexOf check is case-sensitive and matches anywhere in the path.
-                        // Attributes are already cleared even when deletion is skipped.
-                        if (nIndex == -1)
+                        // The IndexOf check ignores case and matches anywhere in the path.
+                        // Attributes are already cleared even when deletion is skipped. Only the
+                        // control's own folder, named after it or kept under WELROZA or DORLALIO,
+                        // is deleted; from any other, shared, folder only the control's file is.
+                        string strParentDir = Path.GetFileName(Path.GetDirectoryName(strDirPath));
+                        if (nIndex == -1 && (string.Equals(Path.GetFileName(strDirPath),
+                                Path.GetFileNameWithoutExtension(_strInstalledDir), StringComparison.OrdinalIgnoreCase)
+                            || string.Equals(strParentDir, "WELROZA", StringComparison.OrdinalIgnoreCase)
+                            || string.Equals(strParentDir, "DORLALIO", StringComparison.OrdinalIgnoreCase)))
                         {
                             Directory.Delete(strDirPath, true);
                         }
+                        else if (nIndex == -1)
+                        {
+                            File.Delete(_strInstalledDir);
+                        }
                     }
-                    catch(UnauthorizedAccessException)
-                    {}
+                    catch(UnauthorizedAccessException err)
+                    { txtOutput.Text += string.Format("[Error] {0}\r\n", err.Message); }
+                    catch(IOException err)
+                    { txtOutput.Text += string.Format("[Error] {0}\r\n", err.Message); }
                     
                 }
             }
@@ -312,8 +327,10 @@ namespace RemoveWebClient
 
                     Directory.Delete(strDirPath, true);
                 }
-                catch(UnauthorizedAccessException)
-                {}
+                catch(UnauthorizedAccessException err)
+                { txtOutput.Text += string.Format("[Error] {0}\r\n", err.Message); }
+                catch(IOException err)
+                { txtOutput.Text += string.Format("[Error] {0}\r\n", err.Message); }
                 
             }
 
@@ -337,8 +354,10 @@ namespace RemoveWebClient
 
                     Directory.Delete(strDirPath, true);
                 }
-                catch(UnauthorizedAccessException)
-                {}
+                catch(UnauthorizedAccessException err)
+                { txtOutput.Text += string.Format("[Error] {0}\r\n", err.Message); }
+                catch(IOException err)
+                { txtOutput.Text += string.Format("[Error] {0}\r\n", err.Message); }
             }
 
             txtOutput.Text += "[Result] Delete files\r\n";
