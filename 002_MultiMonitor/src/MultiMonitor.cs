@@ -21,7 +21,7 @@ namespace MultiMonitor
             Marshal.FreeCoTaskMem(iPtrForCdsMsg);
         }
         
-        public string ReceiveMsg(Message m)
+        public string ReceiveMsg(ref Message m)
         {
             //receive message
             COPYDATASTRUCT cds; 

@@ -1253,7 +1253,7 @@ namespace MultiMonitor
         {
             if (m.Msg == WM_COPYDATA)
             {
-                string path = _msgReceiver.ReceiveMsg(m);
+                string path = _msgReceiver.ReceiveMsg(ref m);
                 // An empty path is ignored. The message is still consumed and not passed to the
                 // base class.
                 if (path.Length > 0)
