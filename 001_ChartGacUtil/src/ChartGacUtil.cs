@@ -504,6 +504,7 @@ namespace ChartGacUtil
         {
             string fileName = filename;
             string defaultDirectory = System.Environment.CurrentDirectory;
+            string baseDir = System.IO.Path.GetFullPath(defaultDirectory).TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
 
             FileStream fileStream = new FileStream(fileName, FileMode.Open,
                 FileAccess.Read, FileShare.Read);
@@ -518,8 +519,7 @@ namespace ChartGacUtil
                     string rootDir = System.IO.Path.GetFileName(zipEntry.Name);
                     string dir = System.IO.Path.Combine(defaultDirectory, System.IO.Path.GetDirectoryName(zipEntry.Name));
                     // An entry whose folder lies outside the install folder is skipped.
-                    if (!(System.IO.Path.GetFullPath(dir) + System.IO.Path.DirectorySeparatorChar).StartsWith(
-                            System.IO.Path.GetFullPath(defaultDirectory).TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                    if (!(System.IO.Path.GetFullPath(dir) + System.IO.Path.DirectorySeparatorChar).StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
                         continue;
                     if (!System.IO.Directory.Exists(dir))
                         System.IO.Directory.CreateDirectory(dir);
