@@ -118,7 +118,7 @@ namespace ChartGacUtil
                     Application.Exit();
                     return;
                 }
-                this.CheckTotlaSize();
+                this.CheckTotalSize();
                 this.totalReceivedSize = 0;
                 if (this.downloadStringCollection() == false)
                 {
@@ -154,8 +154,8 @@ namespace ChartGacUtil
         private bool CheckAssembly()
         {
             bool bInstalled = false;
-            string strAssemblyFolder = "%SystemRoot%";
-            string gpath = Environment.ExpandEnvironmentVariables(strAssemblyFolder) + "\\Assembly\\GAC_MSIL\\DevExpress.XtraCharts.v7.2";
+            string sysRoot = "%SystemRoot%";
+            string gpath = Environment.ExpandEnvironmentVariables(sysRoot) + "\\Assembly\\GAC_MSIL\\DevExpress.XtraCharts.v7.2";
 
             if (Directory.Exists(gpath))
             {
@@ -169,11 +169,11 @@ namespace ChartGacUtil
         {
             bool bInstalled = false;
 
-            string strVCredistFolder = "%SystemRoot%";
-            string vpath = Environment.ExpandEnvironmentVariables(strVCredistFolder) + "\\WinSxS\\";
-            string[] fildList = Directory.GetDirectories(vpath, "x86_Microsoft.VC90.MFC*");
+            string sysRoot = "%SystemRoot%";
+            string vpath = Environment.ExpandEnvironmentVariables(sysRoot) + "\\WinSxS\\";
+            string[] folderList = Directory.GetDirectories(vpath, "x86_Microsoft.VC90.MFC*");
 
-            if (fildList.Length > 0)
+            if (folderList.Length > 0)
             {
                 bInstalled = true;
             }
@@ -320,8 +320,8 @@ namespace ChartGacUtil
         {
             // Install ActiveX Controller.
 
-            string driver = Environment.ExpandEnvironmentVariables("%systemroot%");
-            string regsvrPath = driver;
+            string sysRoot = Environment.ExpandEnvironmentVariables("%systemroot%");
+            string regsvrPath = sysRoot;
 
             if (IntPtr.Size == 8)
             {
@@ -337,7 +337,7 @@ namespace ChartGacUtil
             Process.Start(regsvrPath, string.Format("{0}{1}", pParent.DestDir, "DorlafenWebClient.ocx /s"));
         }
 
-        private void CheckTotlaSize()
+        private void CheckTotalSize()
         {
             totalSize = 0;
             string _url;
@@ -400,7 +400,6 @@ namespace ChartGacUtil
                 serverFileSize = 0;
                 receivedTime = 0;
                 int readCount = 0;//接收每次递增
-                FileInfo fileInfo = new FileInfo(save_path);
 
                 Stream stream = System.IO.File.Open(save_path, FileMode.OpenOrCreate);
                 stream.Close();
@@ -502,11 +501,10 @@ namespace ChartGacUtil
 
         private void DeCompression(string filename)
         {
-            string fileName = filename;
             string defaultDirectory = System.Environment.CurrentDirectory;
             string baseDir = System.IO.Path.GetFullPath(defaultDirectory).TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
 
-            FileStream fileStream = new FileStream(fileName, FileMode.Open,
+            FileStream fileStream = new FileStream(filename, FileMode.Open,
                 FileAccess.Read, FileShare.Read);
 
             ZipInputStream inputStream = new ZipInputStream(fileStream);
@@ -516,7 +514,7 @@ namespace ChartGacUtil
             {
                 if (!zipEntry.IsDirectory)
                 {
-                    string rootDir = System.IO.Path.GetFileName(zipEntry.Name);
+                    string entryFileName = System.IO.Path.GetFileName(zipEntry.Name);
                     string dir = System.IO.Path.Combine(defaultDirectory, System.IO.Path.GetDirectoryName(zipEntry.Name));
                     // An entry whose folder lies outside the install folder is skipped.
                     if (!(System.IO.Path.GetFullPath(dir) + System.IO.Path.DirectorySeparatorChar).StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
@@ -524,17 +522,17 @@ namespace ChartGacUtil
                     if (!System.IO.Directory.Exists(dir))
                         System.IO.Directory.CreateDirectory(dir);
 
-                    string fileFullName = System.IO.Path.Combine(dir, rootDir);
+                    string fileFullName = System.IO.Path.Combine(dir, entryFileName);
 
-                    FileStream fileStream1 = new FileStream(fileFullName, FileMode.Create, FileAccess.Write, FileShare.Write);
+                    FileStream outFS = new FileStream(fileFullName, FileMode.Create, FileAccess.Write, FileShare.Write);
                     byte[] _buffer = new byte[2048];
                     int length;
 
                     while ((length = inputStream.Read(_buffer, 0, _buffer.Length)) > 0)
                     {
-                        fileStream1.Write(_buffer, 0, length);
+                        outFS.Write(_buffer, 0, length);
                     }
-                    fileStream1.Close();
+                    outFS.Close();
                 }
             }
             inputStream.Close();

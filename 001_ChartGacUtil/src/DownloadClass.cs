@@ -48,7 +48,7 @@ namespace ChartGacUtil
                     Application.Exit();
                     return;
                 }
-                CheckTotlaSize();
+                CheckTotalSize();
 
                 totalReceivedSize = 0;
                 if (!downloadStringCollection())
@@ -283,7 +283,7 @@ namespace ChartGacUtil
             Process.Start(regPath, "\"" + pParent.DestDir + "CmnWebClient.ocx\" /s");     
         }
 
-        private void CheckTotlaSize()
+        private void CheckTotalSize()
         {
             totalSize = 0;
             string url_path;
@@ -348,7 +348,6 @@ namespace ChartGacUtil
                 receivedTime = 0;
 
                 int i = 0;
-                FileInfo fileInfo = new FileInfo(save_path);
 
                 // create downloading file, keeping an existing copy until data arrives
                 Stream f = File.Open(save_path, FileMode.OpenOrCreate);
