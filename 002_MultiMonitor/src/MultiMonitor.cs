@@ -24,10 +24,8 @@ namespace MultiMonitor
         public string ReceiveMsg(ref Message m)
         {
             //receive message
-            COPYDATASTRUCT cds; 
-            cds=new COPYDATASTRUCT();
             // LParam must point to a COPYDATASTRUCT, so call this only with a WM_COPYDATA message.
-            cds=(COPYDATASTRUCT)Marshal.PtrToStructure(m.LParam,typeof(COPYDATASTRUCT));
+            COPYDATASTRUCT cds=(COPYDATASTRUCT)Marshal.PtrToStructure(m.LParam,typeof(COPYDATASTRUCT));
             // An empty payload returns an empty string.
             if(cds.cbData>0)
             {

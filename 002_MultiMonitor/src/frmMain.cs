@@ -55,7 +55,7 @@ namespace MultiMonitor
         private ArrayList _currentPageArray;
 
         /// <summary>
-        /// Ordered by InitMointorAry: the primary screen is at index 0, the rest by Left, then Top.
+        /// Ordered by InitMonitorAry: the primary screen is at index 0, the rest by Left, then Top.
         /// Preview buttons store their index here as Tag.
         /// </summary>
         private List<System.Windows.Forms.Screen> _monitorAry = null;
@@ -560,12 +560,12 @@ namespace MultiMonitor
 
             GetDesignEI();
 
-            InitMointorAry();
+            InitMonitorAry();
 
             // Column 0 of the monitor list offers a blank plus the monitor numbers 1 to 9.
             StringCollection col = new StringCollection();
             col.Add("");
-            for (int i=1; i<=9; i++)
+            for (int i=1; i<=MAX_MONITOR; i++)
             {
                 col.Add(i.ToString());
             }
@@ -665,7 +665,7 @@ namespace MultiMonitor
                     // Entries without '=' are skipped. The key is the text before the first '='
                     // and the value the text after it; any further '=' parts are dropped.
                     string[] readValueNames = readKeyAndValue.Split('=');
-                    if (readValueNames.Equals("") || readValueNames.Length > 1)  // フォーマットチェック
+                    if (readValueNames.Length > 1)  // フォーマットチェック
                     {
                         string valueName = readValueNames[1];
                         valueName = valueName.ToUpper();    //大文字に変換
@@ -685,7 +685,6 @@ namespace MultiMonitor
             }
 
             // 存在しないページ情報を削除する
-            fileName = string.Format("{0}\\designEi.dat", _strRootPath);
             // Slots follow the entry's position in the old list: Top, Bottom, Left, Right, then
             // Added1, Added2, and so on. Index 5 becomes Added2. A dropped entry leaves its slot
             // unwritten instead of shifting later entries up.
@@ -751,7 +750,7 @@ namespace MultiMonitor
                 {
                     string readKeyAndValue = keys[cnt - 1];
                     string[] readValueNames = readKeyAndValue.Split('=');
-                    if (readValueNames.Equals("") || readValueNames.Length > 1)  // フォーマットチェック
+                    if (readValueNames.Length > 1)  // フォーマットチェック
                     {
                         string valueName = readValueNames[1];
                         valueName = valueName.ToUpper();    //大文字に変換
@@ -769,8 +768,8 @@ namespace MultiMonitor
             {
                 for (int i = 1; i <= MAX_MONITOR; i++)
                 {
-                    int count2 = Common.GetPrivateProfileString("Frame", string.Format("Monitor{0}", i), "", sb, 255, fileName);
-                    if (count2 > 0)
+                    count = Common.GetPrivateProfileString("Frame", string.Format("Monitor{0}", i), "", sb, 255, fileName);
+                    if (count > 0)
                     {
                         string value = sb.ToString();
                         // A stored value may carry an extension. "main.pgx" becomes "MAIN" to
@@ -837,26 +836,26 @@ namespace MultiMonitor
             if (_multiMon == 1)
             {
                 rbMulti.Select();
-                int count2 = Math.Min(_monitorList.Count, MAX_MONITOR);    // あえて最大値を超えて超えているものは捨てる
-                if (count2 > 0)
+                int monitorCount = Math.Min(_monitorList.Count, MAX_MONITOR);    // あえて最大値を超えて超えているものは捨てる
+                if (monitorCount > 0)
                 {
                     // Setting Value resizes the list through nudMonitor_ValueChanged only if the
                     // value actually changes. The explicit resize below covers the case where it
                     // does not.
-                    nudMonitor.Value = count2;
+                    nudMonitor.Value = monitorCount;
                     int countList = lstMonitors.Items.Count;
 
-                    if (count2 > countList)
+                    if (monitorCount > countList)
                     {
-                        for (int i = countList; i < count2; i++)
+                        for (int i = countList; i < monitorCount; i++)
                         {
                             ListViewItem lv = lstMonitors.Items.Add("");
                             lv.SubItems.Add("");
                         }
                     }
-                    else if (count2 < countList)
+                    else if (monitorCount < countList)
                     {
-                        for (int i = countList - 1; i >= count2; i--)
+                        for (int i = countList - 1; i >= monitorCount; i--)
                         {
                             lstMonitors.Items.RemoveAt(i);
                         }
@@ -866,7 +865,7 @@ namespace MultiMonitor
                     // page.
                     ArrayList key = new ArrayList(_monitorList.Keys);
                     key.Sort();
-                    for (int i = 0; i < count2; i++)
+                    for (int i = 0; i < monitorCount; i++)
                     {
                         object k = key[i];
                         lstMonitors.Items[i].Text = k.ToString();
@@ -928,8 +927,7 @@ namespace MultiMonitor
             int x = screenRect.Left;
             int y = screenRect.Top;
             int wid = screenRect.Width;
-            int hgt = SystemInformation.VirtualScreen.Height;
-            Size size = new Size(wid, hgt);
+            int hgt = screenRect.Height;
 
             float screenAspect = (float)wid / (float)hgt;
 
@@ -979,7 +977,7 @@ namespace MultiMonitor
                 int rectH = (int)(rect.Height * scale);
                 Button btn = new Button();
                 // Tag is the index into _monitorAry. Index 0 (primary) gets LABEL_PRIMARY; the
-                // others are numbered from 1 in the InitMointorAry order.
+                // others are numbered from 1 in the InitMonitorAry order.
                 btn.Tag = i;
                 btn.BackColor = Color.Black;
                 btn.ForeColor = Color.Yellow;
@@ -1001,8 +999,8 @@ namespace MultiMonitor
                     lbl.Parent = btn;
                     lbl.BackColor = Color.Transparent;
                     lbl.ForeColor = Color.White;
-                    Font LabelFont = new Font("Arial", 9.0F);
-                    lbl.Font = LabelFont;
+                    Font labelFont = new Font("Arial", 9.0F);
+                    lbl.Font = labelFont;
                     lbl.Text = leftStrings;
 
                     int margin = 10;
@@ -1014,7 +1012,7 @@ namespace MultiMonitor
                     lbl2.Parent = btn;
                     lbl2.BackColor = Color.Transparent;
                     lbl2.ForeColor = Color.White;
-                    lbl2.Font = LabelFont;
+                    lbl2.Font = labelFont;
                     lbl2.Text = rightStrings;
                     Size size2 = TextRenderer.MeasureText(rightStrings, lbl2.Font);
                     // Measured text size keeps the second label a margin's distance inside the
@@ -1035,8 +1033,8 @@ namespace MultiMonitor
                     lbl.Parent = btn;
                     lbl.BackColor = Color.Transparent;
                     lbl.ForeColor = Color.White;
-                    Font LabelFont = new Font("Arial", 9.0F);
-                    lbl.Font = LabelFont;
+                    Font labelFont = new Font("Arial", 9.0F);
+                    lbl.Font = labelFont;
                     lbl.Text = strings;
 
                     lbl.Location = new Point(5, 5);
@@ -1106,9 +1104,9 @@ namespace MultiMonitor
                 {
                     for (int i = 0; i < lstStaticPages.Items.Count; i++)
                     {
-                        string lstStaticPagesColumn = lstStaticPages.Items[i].SubItems[1].Text;
+                        string page = lstStaticPages.Items[i].SubItems[1].Text;
 
-                        if (lstStaticPagesColumn.ToUpper() + ".PGX" == sbInitpage.ToString().ToUpper())
+                        if (page.ToUpper() + ".PGX" == sbInitpage.ToString().ToUpper())
                         {
                             MessageBox.Show(sbInitpage.ToString() + Program.resourceManager.GetString("MSG_STARTPAGE_WARNING"));
                             // Returning here skips the Frame section. Rows before i are already
@@ -1151,14 +1149,13 @@ namespace MultiMonitor
                         int cnt = 0;
                         for (int i = 0; i < lstStaticPages.Items.Count; i++)
                         {
-                            string lstStaticPages2 = lstStaticPages.Items[i].SubItems[1].Text;
-                            if (lstStaticPages2.Length > 0)
+                            string page = lstStaticPages.Items[i].SubItems[1].Text;
+                            if (page.Length > 0)
                             {
                                 cnt++;
                             }
                         }
-                        string cnt2 = Convert.ToString(cnt);
-                        MessageBox.Show(Program.resourceManager.GetString("MSG_STATIC_PAGE") + cnt2 + Program.resourceManager.GetString("MSG_PAGE_SAVED"));
+                        MessageBox.Show(Program.resourceManager.GetString("MSG_STATIC_PAGE") + cnt + Program.resourceManager.GetString("MSG_PAGE_SAVED"));
                     }
 
                     //マルチモニタ書き込み処理
@@ -1169,14 +1166,13 @@ namespace MultiMonitor
                         int cnt = 0;
                         for (int i = 0; i < lstMonitors.Items.Count; i++)
                         {
-                            string lstMonitors2 = lstMonitors.Items[i].SubItems[1].Text;
-                            if (lstMonitors2.Length > 0)
+                            string page = lstMonitors.Items[i].SubItems[1].Text;
+                            if (page.Length > 0)
                             {
                                 cnt++;
                             }
                         }
-                        string cnt2 = Convert.ToString(cnt);
-                        MessageBox.Show(Program.resourceManager.GetString("MSG_MULTIMONITOR") + cnt2 + Program.resourceManager.GetString("MSG_PAGE_SAVED"));
+                        MessageBox.Show(Program.resourceManager.GetString("MSG_MULTIMONITOR") + cnt + Program.resourceManager.GetString("MSG_PAGE_SAVED"));
                     }
                 }
             }
@@ -1342,12 +1338,12 @@ namespace MultiMonitor
 
         private void DisplaySettingsChanged(object sender, EventArgs e)
         {
-            InitMointorAry();
+            InitMonitorAry();
 
             ShowPreview();
         }
 
-        protected void InitMointorAry()
+        protected void InitMonitorAry()
         {
             // Insertion sort. The primary screen is always placed at index 0; the others are
             // ordered by Left, then Top. Screens at Left -1920 and 1920 next to a primary at 0
