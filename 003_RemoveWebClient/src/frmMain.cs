@@ -18,8 +18,8 @@ namespace RemoveWebClient
         // For all machine.
         private const string _strRegiKey = "{C3F78F93-81E0-4790-8173-9790816BD54B}";
 
-        // The directory of ocx file installed.
-        private string _strInstalledDir = "";
+        // The full path of the installed ocx file.
+        private string _strInstalledFile = "";
 
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.Button btnRemove;
@@ -210,19 +210,19 @@ namespace RemoveWebClient
             RegistryKey regiOCX = Registry.LocalMachine.OpenSubKey(strInProcPath,
                RegistryKeyPermissionCheck.ReadWriteSubTree);
             // SET DEFAULT : CMNWEBCLIENT INSTALLED PATH
-            string strDispName = "";
+            string strOCXFile = "";
             if (regiOCX != null)
             {
                 // The default value of InprocServer32 holds the full path of the registered ocx
                 // file. It has to be read before the CLSID tree is deleted below.
-                strDispName = Convert.ToString(regiOCX.GetValue(""));
+                strOCXFile = Convert.ToString(regiOCX.GetValue(""));
                 regiOCX.Close();
 
                 // Convert.ToString turns a missing value into an empty string, and an empty value
-                // leaves _strInstalledDir as it was. Because the field lives on the form, a later
+                // leaves _strInstalledFile as it was. Because the field lives on the form, a later
                 // click reuses the path found by an earlier one.
-                if (strDispName != null && strDispName.Length > 0)
-                    _strInstalledDir = strDispName;
+                if (strOCXFile != null && strOCXFile.Length > 0)
+                    _strInstalledFile = strOCXFile;
             }
 
             // DeleteSubKeyTree throws ArgumentException when the key does not exist. The key's
@@ -247,12 +247,12 @@ namespace RemoveWebClient
 
             string strDirPath = "";
 
-            if (_strInstalledDir != null && _strInstalledDir.Length > 0)
+            if (_strInstalledFile != null && _strInstalledFile.Length > 0)
             {
                 // Only the folder holding the ocx is taken, and when it is the control's own
                 // that whole folder is deleted recursively. For example,
                 // C:\X\CmnWebClient\CmnWebClient.ocx gives C:\X\CmnWebClient.
-                strDirPath = Path.GetDirectoryName(_strInstalledDir);
+                strDirPath = Path.GetDirectoryName(_strInstalledFile);
 
                 if (strDirPath != null && Directory.Exists(strDirPath))
                 {
@@ -281,7 +281,7 @@ namespace RemoveWebClient
                         // is deleted; from any other, shared, folder only the control's file is.
                         string strParentDir = Path.GetFileName(Path.GetDirectoryName(strDirPath));
                         if (nIndex == -1 && (string.Equals(Path.GetFileName(strDirPath),
-                                Path.GetFileNameWithoutExtension(_strInstalledDir), StringComparison.OrdinalIgnoreCase)
+                                Path.GetFileNameWithoutExtension(_strInstalledFile), StringComparison.OrdinalIgnoreCase)
                             || string.Equals(strParentDir, "WELROZA", StringComparison.OrdinalIgnoreCase)
                             || string.Equals(strParentDir, "DORLALIO", StringComparison.OrdinalIgnoreCase)))
                         {
@@ -289,7 +289,7 @@ namespace RemoveWebClient
                         }
                         else if (nIndex == -1)
                         {
-                            File.Delete(_strInstalledDir);
+                            File.Delete(_strInstalledFile);
                         }
                     }
                     catch(UnauthorizedAccessException err)
