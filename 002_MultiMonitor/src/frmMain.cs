@@ -929,11 +929,11 @@ namespace MultiMonitor
             int wid = screenRect.Width;
             int hgt = screenRect.Height;
 
-            float screenAspect = (float)wid / (float)hgt;
+            float screenAspect = (float)wid / hgt;
 
             Graphics g = pnPreview.CreateGraphics();
             Size graphicsSize = pnPreview.Size;
-            float graphicsAspect = (float)graphicsSize.Width / (float)graphicsSize.Height;
+            float graphicsAspect = (float)graphicsSize.Width / graphicsSize.Height;
 
             // いったんすべてのコントロールを削除して、新たにクリエイトする
             pnPreview.Controls.Clear();
@@ -945,13 +945,13 @@ namespace MultiMonitor
             int moveY = 0;
             if (screenAspect > graphicsAspect)
             {
-                scale = (float)graphicsSize.Width / (float)wid;
-                moveY = (int)(((float)graphicsSize.Height - (float)hgt * scale) / 2.0);
+                scale = (float)graphicsSize.Width / wid;
+                moveY = (int)((graphicsSize.Height - hgt * scale) / 2.0);
             }
             else
             {
-                scale = (float)graphicsSize.Height / (float)hgt;
-                moveX = (int)(((float)graphicsSize.Width - (float)wid * scale) / 2.0);
+                scale = (float)graphicsSize.Height / hgt;
+                moveX = (int)((graphicsSize.Width - wid * scale) / 2.0);
             }
 
             // Screens left of or above the primary have negative bounds. The shift moves them into
