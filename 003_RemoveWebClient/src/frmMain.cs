@@ -279,17 +279,16 @@ namespace RemoveWebClient
                         // Attributes are already cleared even when deletion is skipped. Only the
                         // control's own folder, named after it or kept under WELROZA or DORLALIO,
                         // is deleted; from any other, shared, folder only the control's file is.
-                        string strParentDir = Path.GetFileName(Path.GetDirectoryName(strDirPath));
-                        if (nIndex == -1 && (string.Equals(Path.GetFileName(strDirPath),
-                                Path.GetFileNameWithoutExtension(_strInstalledFile), StringComparison.OrdinalIgnoreCase)
-                            || string.Equals(strParentDir, "WELROZA", StringComparison.OrdinalIgnoreCase)
-                            || string.Equals(strParentDir, "DORLALIO", StringComparison.OrdinalIgnoreCase)))
+                        if (nIndex == -1)
                         {
-                            Directory.Delete(strDirPath, true);
-                        }
-                        else if (nIndex == -1)
-                        {
-                            File.Delete(_strInstalledFile);
+                            string strParentDir = Path.GetFileName(Path.GetDirectoryName(strDirPath));
+                            if (string.Equals(Path.GetFileName(strDirPath),
+                                    Path.GetFileNameWithoutExtension(_strInstalledFile), StringComparison.OrdinalIgnoreCase)
+                                || string.Equals(strParentDir, "WELROZA", StringComparison.OrdinalIgnoreCase)
+                                || string.Equals(strParentDir, "DORLALIO", StringComparison.OrdinalIgnoreCase))
+                                Directory.Delete(strDirPath, true);
+                            else
+                                File.Delete(_strInstalledFile);
                         }
                     }
                     catch(UnauthorizedAccessException err)
